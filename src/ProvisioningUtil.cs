@@ -27,8 +27,8 @@ namespace Provisioning_Utils
             if (!accoutsURL.EndsWith("/")) { accoutsURL = accoutsURL + "/"; }
             Dictionary<string, string> authRes = getResponse(accoutsURL+"getauthtoken/fetchtoken", reqParams);
 
-            // A reply without AUTHTOKEN is read as an error; if authRes is null, reading ERROR
-            // throws a NullReferenceException instead of an APIException.
+            // A reply without AUTHTOKEN is read as an error; one without ERROR either gives the
+            // generic API102 exception.
             if (authRes != null && authRes.ContainsKey("AUTHTOKEN"))
             {
                 AUTH_TOKEN = authRes["AUTHTOKEN"];
@@ -36,7 +36,7 @@ namespace Provisioning_Utils
             }
             else
             {
-                string err = authRes["ERROR"];
+                string err = authRes != null && authRes.ContainsKey("ERROR") ? authRes["ERROR"] : APIException.API102;
                 throw new APIException(err);
             }
         }
@@ -249,9 +249,19 @@ namespace Provisioning_Utils
             {
                 log.writeException(exp);
 
-                // getException can return null, and throwing null in C# raises a
-                // NullReferenceException instead.
+                // With no response at all (a refused connection or a timeout) the network error
+                // itself is passed on.
+                if (exp.Response == null)
+                {
+                    throw;
+                }
+
+                // An error body without an API error gives the generic API102 exception.
                 APIException exception = getException(exp.Response);
+                if (exception == null)
+                {
+                    exception = new APIException(APIException.API102);
+                }
 
                 throw exception;
             }
@@ -276,6 +286,7 @@ namespace Provisioning_Utils
                     resp.StatusCode == HttpStatusCode.NoContent
                    )
                 {
+                    resp.Close();
                     return "SUCCESS";
                 }
                 

@@ -48,7 +48,7 @@ namespace Provisioning_Utils
 
         public static String USER_XML = @"
                             <?xml version='1.0' encoding='UTF-8'?>
-                            <atom:entry xmlns:zb='http://schemas.api.evdeza.com/accounts/v1' xmlns:atom='http://www .w3.org/2005/Atom'>
+                            <atom:entry xmlns:zb='http://schemas.api.evdeza.com/accounts/v1' xmlns:atom='http://www.w3.org/2005/Atom'>
                                 <atom:category scheme='http://schemas.api.evdeza.com/accounts/v1#category' term='http://schemas.api.evdeza.com/accounts/v1#user'/>
                                 $login_element$
                                 $email_element$
@@ -123,9 +123,8 @@ namespace Provisioning_Utils
                 fullName = property.GetAttribute(FULL_NAME_ATTR);
                 displayName = property.GetAttribute(DISPLAY_NAME_ATTR);
 
-                // Logging reads emailAddresses[0], so an entry whose XML has no email elements
-                // throws here.
-                log.write("User : " + emailAddresses[0] + " zohoid : " + evdezaId);
+                // An entry whose XML has no email elements logs an empty address.
+                log.write("User : " + (emailAddresses.Count > 0 ? emailAddresses[0] : "") + " zohoid : " + evdezaId);
             }
         }
 

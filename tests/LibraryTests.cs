@@ -58,6 +58,7 @@ public class LibraryTests
 
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(entry.getUserXml());
+        Assert.Equal("http://www.w3.org/2005/Atom", doc.DocumentElement.NamespaceURI);
 
         XmlNodeList emails = doc.GetElementsByTagName("zb:email");
         Assert.Equal("o'neil@example.com", ((XmlElement)emails[0]).GetAttribute("email"));

@@ -146,7 +146,7 @@ public class ServerTests : IClassFixture<StubServer>
     }
 
     [Fact]
-    public void Requests_go_through_the_configured_proxy()
+    public void Requests_go_through_the_configured_proxy_and_an_unreachable_server_gives_the_network_error()
     {
         string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Provisioning.conf");
         string shipped = File.ReadAllText(file);
@@ -166,6 +166,9 @@ public class ServerTests : IClassFixture<StubServer>
             Assert.Equal("proxy", user.UserName);
             // https takes the SSL proxy, and none is set.
             Assert.Null(getProxy.Invoke(null, new object[] { "https://evdeza.invalid/" }));
+
+            File.WriteAllText(file, "API_SERVER=http://localhost:1/api\n");
+            Assert.Throws<WebException>(() => all());
         }
         finally
         {
