@@ -177,24 +177,19 @@ namespace EvdezaStub
             return error("API107", "Unsupported API.");
         }
 
-        static XmlNodeList nodes(XmlDocument doc, string name)
-        {
-            return doc.GetElementsByTagName(name);
-        }
-
         static string idOf(XmlDocument user)
         {
-            return ((XmlElement)nodes(user, "zb:properties")[0]).GetAttribute("unique-id");
+            return ((XmlElement)user.GetElementsByTagName("zb:properties")[0]).GetAttribute("unique-id");
         }
 
         static void setId(XmlDocument user, string id)
         {
-            ((XmlElement)nodes(user, "zb:properties")[0]).SetAttribute("unique-id", id);
+            ((XmlElement)user.GetElementsByTagName("zb:properties")[0]).SetAttribute("unique-id", id);
         }
 
         static bool hasEmail(XmlDocument user, string address)
         {
-            foreach (XmlElement email in nodes(user, "zb:email"))
+            foreach (XmlElement email in user.GetElementsByTagName("zb:email"))
             {
                 if (string.Equals(email.GetAttribute("email"), address, StringComparison.OrdinalIgnoreCase)) return true;
             }
