@@ -15,6 +15,7 @@ namespace EvdezaStub
     public class EvdezaStub
     {
         const string USERS = "users";
+        const string AUTH_PREFIX = "EvdezaLogin auth=";
 
         HttpListener listener = new HttpListener();
         string login;
@@ -101,7 +102,7 @@ namespace EvdezaStub
             }
 
             string auth = req.Headers["Authorization"] ?? "";
-            if (!auth.StartsWith("EvdezaLogin auth=") || !tokens.Contains(auth.Substring("EvdezaLogin auth=".Length)))
+            if (!auth.StartsWith(AUTH_PREFIX) || !tokens.Contains(auth.Substring(AUTH_PREFIX.Length)))
             {
                 status = 401;
                 return error("API100", "Operation not allowed. Authorization failed");
